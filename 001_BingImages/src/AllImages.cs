@@ -6,10 +6,8 @@ using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using System.Windows.Media.Animation;
 using System.IO;
 using System.Xml;
-using System.Windows.Resources;
 using System.Xml.Linq;
 using System.Diagnostics;
 using System.Collections.ObjectModel;
@@ -289,6 +287,7 @@ namespace BingImages
             UriBuilder fullUri = new UriBuilder(Url);
             
             HttpWebRequest AsyncRequest = (HttpWebRequest)WebRequest.Create(fullUri.Uri);
+            AsyncRequest.AllowReadStreamBuffering = true;
 
             CountryNameState countryNameState = new CountryNameState();
             countryNameState.AsyncRequest = AsyncRequest;

@@ -7,9 +7,7 @@ namespace BingImages
     using System.Text;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Windows.Ink;
     using System.Windows.Input;
-    using System.Windows.Media.Animation;
     using Microsoft.Phone.Controls;
     using System.Windows.Media.Imaging;
     using Microsoft.Xna.Framework.Media;
