@@ -241,7 +241,7 @@ namespace BingImages
                 Uri uri;
                 try
                 {                    
-                    UriBuilder builder = new UriBuilder("http://imagearchive.example/bingimages/" + _metadata.RelativePath);
+                    UriBuilder builder = new UriBuilder("http://www.istartedsomething.com/bingimages/" + _metadata.RelativePath);
                     uri = builder.Uri;
                     _thumbnail = new BitmapImage(uri);
                     Image.Source = _thumbnail;                    
@@ -250,7 +250,7 @@ namespace BingImages
                     // then throws, and the catch below only hides the progress bar.
                     int rfs = _metadata.RelativePath.LastIndexOf("&");
                     string s2 = _metadata.RelativePath.Remove(rfs);
-                    UriBuilder builder2 = new UriBuilder("http://imagearchive.example/bingimages/" + s2 + "&w=800");
+                    UriBuilder builder2 = new UriBuilder("http://www.istartedsomething.com/bingimages/" + s2 + "&w=800");
                     uri = builder2.Uri;
                     _fullImage = new BitmapImage(uri);
                     
