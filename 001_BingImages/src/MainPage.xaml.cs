@@ -221,6 +221,7 @@ namespace BingImages
                 }
             }
 
+            RecentImagesGrid.Children.Clear();
             RecentImagesGrid.RowDefinitions.Clear();
             RecentImagesGrid.ColumnDefinitions.Clear();
 
