@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using System.Xml.Linq;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 
@@ -29,10 +28,9 @@ namespace PhoneHost
             this.output = output;
             MessageBox.Output = output;
             Deployment.Start(options.Contains("--light"), options.Contains("--agents-disabled"));
-            XElement manifest = XElement.Load(Path.Combine(AppContext.BaseDirectory, "WMAppManifest.xml"));
             new BingImages.App();
             PhoneApplicationService.Current.OnLaunching();
-            string page = (string)manifest.Descendants("DefaultTask").First().Attribute("NavigationPage");
+            string page = (string)Deployment.Manifest.Descendants("DefaultTask").First().Attribute("NavigationPage");
             PhoneApplicationFrame.Root.Navigate(new Uri("/" + page, UriKind.Relative));
             Settle();
         }

@@ -1,7 +1,6 @@
 // Stand-in of the Windows Phone runtime (Microsoft.Phone and the phone toolkit's gestures), written from this app's calls.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -388,7 +387,7 @@ namespace Microsoft.Phone.Scheduler
             Dispatcher ui = Deployment.Current.Dispatcher;
             Task.Delay(delay).ContinueWith(_ => ui.BeginInvoke(() =>
             {
-                XElement agent = XElement.Load(Path.Combine(AppContext.BaseDirectory, "WMAppManifest.xml")).Descendants("BackgroundServiceAgent").First();
+                XElement agent = Deployment.Manifest.Descendants("BackgroundServiceAgent").First();
                 Type type = Assembly.Load((string)agent.Attribute("Source")).GetType((string)agent.Attribute("Type"), true);
                 ((ScheduledTaskAgent)Activator.CreateInstance(type)).OnInvoke((ScheduledTask)Find(name));
             }));

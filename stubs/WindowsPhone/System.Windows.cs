@@ -9,6 +9,7 @@ using System.Threading;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
+using System.Xml.Linq;
 using Microsoft.Phone.Scheduler;
 using Microsoft.Phone.Shell;
 
@@ -56,6 +57,9 @@ namespace System.Windows
     {
         public static Deployment Current { get; private set; } = new Deployment();
         public Dispatcher Dispatcher { get; } = new Dispatcher();
+
+        // The app's WMAppManifest.xml, which the build puts beside it.
+        internal static XElement Manifest => XElement.Load(Path.Combine(AppContext.BaseDirectory, "WMAppManifest.xml"));
 
         // A new start of the phone: a new UI queue, no tiles, no scheduled actions, settings read anew.
         internal static void Start(bool light, bool agentsDisabled)

@@ -26,10 +26,14 @@ namespace BingImages.Tests
             return "resize.php?i=" + Phone.Code(LastMonth.AddDays(day - 1)).Substring(1) + ".jpg&w=" + width;
         }
 
-        static SKImageInfo Stored(string name)
+        // The pixel size of a picture in the app's store.
+        static (int, int) Stored(string name)
         {
             using (Stream file = Phone.Store.OpenFile(name, FileMode.Open))
-                return SKBitmap.DecodeBounds(file);
+            {
+                SKImageInfo info = SKBitmap.DecodeBounds(file);
+                return (info.Width, info.Height);
+            }
         }
 
         [Fact]
@@ -42,8 +46,8 @@ namespace BingImages.Tests
             Assert.Contains("Image Image http://www.istartedsomething.com/bingimages/" + Picture(3, 800) + " 800x450 size 480x288", screen);
             Assert.Contains("button save (save.png) enabled", screen);
             string code = Phone.Code(LastMonth.AddDays(2));
-            Assert.Equal((173, 173), (Stored("thumbnail" + code + ".jpg").Width, Stored("thumbnail" + code + ".jpg").Height));
-            Assert.Equal((800, 450), (Stored(code + ".jpg").Width, Stored(code + ".jpg").Height));
+            Assert.Equal((173, 173), Stored("thumbnail" + code + ".jpg"));
+            Assert.Equal((800, 450), Stored(code + ".jpg"));
         }
 
         [Fact]
@@ -142,7 +146,7 @@ namespace BingImages.Tests
             phone.Do("tap 1");
             screen = phone.Loaded();
             Assert.Contains("button save (save.png) disabled", screen);
-            Assert.Equal((800, 450), (Stored("thumbnail" + code + ".jpg").Width, Stored("thumbnail" + code + ".jpg").Height));
+            Assert.Equal((800, 450), Stored("thumbnail" + code + ".jpg"));
 
             phone.Do("flick left");
             phone.Loaded();
