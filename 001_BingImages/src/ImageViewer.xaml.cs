@@ -289,13 +289,13 @@ namespace BingImages
                 Image.Source = _fullImage;
                 _fFullImageVisible = true;
                 save.IsEnabled = FImageAlreadyPresentInLibrary() ? false : true;
-                // The day's two files are written only once; every view moves the day to the front of
-                // the recent list, whose code keys keep it there only once.
+                // The day is added to the recent list only when at least one of the two files was
+                // newly written, so revisiting a day does not add it again.
                 if (SaveImageToStore())
                 {
                     EnumerateIsolatedStore();
+                    _allImages.RecentImagesStorage.AddToRecent(_metadata);
                 }
-                _allImages.RecentImagesStorage.AddToRecent(_metadata);
             }
         }
                 

@@ -40,8 +40,9 @@ namespace BingImages.Tests
             phone.Loaded();
             View(phone, 1);
             View(phone, 2);
+            // Viewed again from the month, day 1 keeps its place and is not added twice.
             View(phone, 1);
-            string[] newestFirst = { Day(1).Code, Day(2).Code };
+            string[] newestFirst = { Day(2).Code, Day(1).Code };
             Assert.Equal(newestFirst, Cells(phone));
             string screen = phone.Do("screen");
             Assert.Contains("PanoramaItem RecentPanoramaItem \"recent\"", screen);
@@ -55,13 +56,13 @@ namespace BingImages.Tests
             string cell0 = Regex.Match(screen, @"#(\d+) Image stored 173x173 row 0 col 0").Groups[1].Value;
             screen = phone.Do("tap " + cell0, "screen");
             Assert.Contains("Image Image stored 800x450", screen);
-            Assert.Contains("Picture of 1 ", screen);
+            Assert.Contains("Picture of 2 ", screen);
             Assert.Contains("button save (save.png) enabled", screen);
-            Assert.Contains("Picture of 2 ", phone.Do("flick left", "screen"));
-            Assert.Contains("Picture of 2 ", phone.Do("flick left", "screen"));
-            Assert.Contains("Picture of 1 ", phone.Do("flick right", "flick right", "screen"));
+            Assert.Contains("Picture of 1 ", phone.Do("flick left", "screen"));
+            Assert.Contains("Picture of 1 ", phone.Do("flick left", "screen"));
+            Assert.Contains("Picture of 2 ", phone.Do("flick right", "flick right", "screen"));
             phone.Do("button save");
-            Assert.True(File.Exists(Path.Combine(Phone.SavedPictures, Day(1).Code + ".jpg")));
+            Assert.True(File.Exists(Path.Combine(Phone.SavedPictures, Day(2).Code + ".jpg")));
 
             var again = new Phone(false);
             again.Loaded();
