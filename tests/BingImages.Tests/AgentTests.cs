@@ -27,11 +27,17 @@ namespace BingImages.Tests
             }
         }
 
-        // Runs the agent that the manifest names, as the scheduler does.
-        static string RunAgent(Phone phone)
+        // Runs the agent that the manifest names, as the scheduler does, until ran() shows its run.
+        static string RunAgent(Phone phone, Func<bool> ran)
         {
             ScheduledActionService.LaunchForTest("PeriodicAgent", TimeSpan.Zero);
-            return phone.Do("wait 0.2", "tiles");
+            Assert.True(phone.Until(ran));
+            return phone.Do("tiles");
+        }
+
+        static Func<bool> TileShows(Phone phone, string background)
+        {
+            return () => phone.Do("tiles").Contains("background " + background);
         }
 
         [Fact]
@@ -42,7 +48,8 @@ namespace BingImages.Tests
             phone.Loaded();
             phone.Do("tap 1");
             phone.Loaded();
-            phone.Do("back", "wait 10.5");
+            phone.Do("back");
+            Assert.True(phone.Until(TileShows(phone, "isostore:"), 15));
             Assert.Contains("\"Bing Images\" background isostore:/Shared/ShellContent/TileBackground.png", phone.Do("tiles"));
             Assert.Equal(Read(BingImageMetaData.GetThumbnailName(new BingImageMetaData { Code = Phone.Code(DateTime.Today.AddDays(1 - DateTime.Today.Day)) })), Read(Background));
         }
@@ -51,16 +58,18 @@ namespace BingImages.Tests
         public void OnlyThumbnailsArePickedAndTheOldBackgroundIsReplaced()
         {
             var phone = new Phone();
-            ShellTile.ActiveTiles.Single().Update(new StandardTileData { BackgroundImage = new Uri("old.png", UriKind.Relative) });
+            var old = new StandardTileData { BackgroundImage = new Uri("old.png", UriKind.Relative) };
+            ShellTile.ActiveTiles.Single().Update(old);
             Write("#20261201-us.jpg", 1);
-            Assert.Contains("background LargePhoneApplicationIcon.png", RunAgent(phone));
+            Assert.Contains("background LargePhoneApplicationIcon.png", RunAgent(phone, TileShows(phone, "Large")));
 
             Write("thumbnail#20261202-us.jpg", 2);
             Phone.Store.CreateDirectory("Shared/ShellContent");
-            Write(Background, 3);
             for (int run = 0; run < 3; run++)
             {
-                Assert.Contains("background isostore:/Shared/ShellContent/TileBackground.png", RunAgent(phone));
+                ShellTile.ActiveTiles.Single().Update(old);
+                Write(Background, 3);
+                Assert.Contains("background isostore:/Shared/ShellContent/TileBackground.png", RunAgent(phone, TileShows(phone, "isostore:")));
                 Assert.Equal(new byte[] { 2 }, Read(Background));
             }
         }
@@ -71,7 +80,7 @@ namespace BingImages.Tests
             new Phone();
             var phone = new Phone(false);
             ShellTile.Create(new Uri("/MainPage.xaml", UriKind.Relative), new StandardTileData { BackgroundImage = new Uri("other.png", UriKind.Relative) });
-            Assert.Equal("tile /MainPage.xaml \"\" background other.png", RunAgent(phone).Trim());
+            Assert.Equal("tile /MainPage.xaml \"\" background other.png", RunAgent(phone, () => Phone.Store.DirectoryExists("Shared/ShellContent")).Trim());
         }
 
         [Fact]

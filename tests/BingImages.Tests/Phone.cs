@@ -78,6 +78,14 @@ namespace BingImages.Tests
             return screen;
         }
 
+        // Lets the app work until done() holds (seconds at most); returns whether it does.
+        internal bool Until(Func<bool> done, double seconds = 5)
+        {
+            for (DateTime end = DateTime.Now.AddSeconds(seconds); !done() && DateTime.Now < end;)
+                Do("wait 0.05");
+            return done();
+        }
+
         // The code of each day of the month: "#yyyyMMdd-us".
         internal static string Code(DateTime day)
         {

@@ -58,7 +58,9 @@ namespace BingImages.Tests
             Phone.Server.StopAsync().Wait();
             try
             {
-                string screen = phone.Do("tap 1", "wait 1", "screen");
+                phone.Do("tap 1");
+                phone.Until(() => phone.Do("screen").Contains("DownloadFailed"));
+                string screen = phone.Do("screen");
                 Assert.Contains("TextBlock DownloadFailed \"Image download failed.\"", screen);
                 Assert.DoesNotContain("Info1", screen);
                 Assert.Empty(Phone.Store.GetFileNames("*.jpg"));
