@@ -72,9 +72,8 @@ namespace BingImages.Tests
         // returns that screen.
         internal string Loaded()
         {
-            string screen = Do("screen");
-            for (int i = 0; i < 100 && (screen.Contains("ProgressBar") || Regex.IsMatch(screen, @"Image (http\S+|stored) (row|size)")); i++)
-                screen = Do("wait 0.05", "screen");
+            string screen = null;
+            Until(() => !((screen = Do("screen")).Contains("ProgressBar") || Regex.IsMatch(screen, @"Image (http\S+|stored) (row|size)")));
             return screen;
         }
 
