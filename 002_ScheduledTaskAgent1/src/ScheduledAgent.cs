@@ -88,7 +88,7 @@ namespace ScheduledTaskAgent1
         /// </remarks>
         protected override void OnInvoke(ScheduledTask task)
         {
-            IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication();
+            using IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication();
 
             // First delete the old background image if it exists
             if (userStore.FileExists("Shared/ShellContent/TileBackground.png"))
