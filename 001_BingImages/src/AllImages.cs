@@ -314,7 +314,7 @@ namespace BingImages
             // End the Asynchronous response
             appState.AsyncResponse = (HttpWebResponse)request.EndGetResponse(asyncResult);
 
-            Stream postStream = appState.AsyncResponse.GetResponseStream();
+            using Stream postStream = appState.AsyncResponse.GetResponseStream();
             // The whole body is read in one call, sized by the stream's Length.
             byte[] buffer = new byte[(int)postStream.Length];
             postStream.Read(buffer, 0, (int)postStream.Length);
@@ -399,8 +399,8 @@ namespace BingImages
                     }
                 }
 
-                // table is the wrapper element added in HandleWebResponse.
-                var query2 = from link in table.Descendants()
+                // table is the wrapper element added in HandleWebResponse; only its links are read.
+                var query2 = from link in table.Descendants("a")
                              select link;
 
                 // Internal Xml from href

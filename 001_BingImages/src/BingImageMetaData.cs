@@ -77,11 +77,11 @@ namespace BingImages
             set 
             { 
                 _code = value;
-                // Code needs at least nine characters, with digits at positions 7 and 8, for
-                // example "05" giving 5. Otherwise this throws after _code has already been
-                // assigned. The Date setter's 1–31 check is bypassed here.
-                string str = _code.Substring(7, 2);
-                _date = uint.Parse(str);
+                // The date is read from the digits at positions 7 and 8, for example "05" giving
+                // 5; a code without them, such as the empty one, gives 0. The Date setter's 1–31
+                // check is bypassed here.
+                uint date;
+                _date = _code.Length >= 9 && uint.TryParse(_code.Substring(7, 2), out date) ? date : 0;
             }
         }
 

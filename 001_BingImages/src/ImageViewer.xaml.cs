@@ -233,6 +233,15 @@ namespace BingImages
             {
                 progressbar.Visibility = Visibility.Visible;
                 DownloadFailed.Visibility = Visibility.Collapsed;
+                // Until this day's full picture is in, it can't be saved, and the previous day's
+                // picture no longer reports to this page.
+                _fFullImageVisible = false;
+                save.IsEnabled = false;
+                if (_fullImage != null)
+                {
+                    _fullImage.DownloadProgress -= fullImage_DownloadProgress;
+                    _fullImage.ImageFailed -= _fullImage_ImageFailed;
+                }
                 // The day comes from the metadata while month and year come from the collection,
                 // so the metadata must belong to the loaded month.
                 DateTime Date = new DateTime((int)_allImages.Year, (int)_allImages.Month, (int)_metadata.Date);
@@ -398,7 +407,7 @@ namespace BingImages
                 if (_IsRecentView)
                 {
                     string thumbname = _metadata.Code + ".jpg";
-                    IsolatedStorageFileStream storeStream = new IsolatedStorageFileStream(thumbname,
+                    using IsolatedStorageFileStream storeStream = new IsolatedStorageFileStream(thumbname,
                                                     System.IO.FileMode.Open, IsolatedStorageFile.GetUserStoreForApplication());
                     storeStream.Seek(0, SeekOrigin.Begin);
                     _library.SavePicture(_metadata.Code + ".jpg", storeStream);
@@ -424,6 +433,8 @@ namespace BingImages
             catch
             {
                 System.Diagnostics.Debugger.Break();
+                progressbar.Visibility = Visibility.Collapsed;
+                MessageBox.Show("Image save failed.");
             }
         }
         
@@ -617,9 +628,12 @@ namespace BingImages
                 // image aspect ratio: 360/216 = 100/60
                 Image.Height = 288;
                 Image.Width = 480;
-                // Portrait always resets the zoom, so turning the phone back to landscape starts
-                // again at scale 1.
+                // Portrait always resets the zoom, its transform included, so turning the phone
+                // back to landscape starts again at scale 1.
                 _TotalImageScale = 1;
+                _PrevTotalImageScale = 1;
+                ImgTransform.ScaleX = ImgTransform.ScaleY = 1;
+                ImgTransform.CenterX = ImgTransform.CenterY = 0;
             }
 
             UpdateScrollbar();

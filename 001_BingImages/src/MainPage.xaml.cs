@@ -386,8 +386,8 @@ namespace BingImages
 
         private void ClearAllImagesOfMonthGrid()
         {
-            // Old children are only collapsed, not removed, so each month change leaves hidden
-            // elements in the grid and new ones are stacked over the same cells.
+            // Old children are only collapsed here; the month's load then removes them from the
+            // grid (AllImages.CreateAllImagesUri).
             foreach (UIElement uiElement in AllImagesOfMonthGrid.Children)
             {
                 uiElement.Visibility = Visibility.Collapsed;

@@ -36,7 +36,7 @@ namespace BingImages
                     // remove recent metadata w/o images or vice versa
                     for (int i = isolatedStoreSettings.Count - 1; i >= 0; i--)
                     {
-                        IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
+                        using IsolatedStorageFile isoFile = IsolatedStorageFile.GetUserStoreForApplication();
                         // The code is also the settings key, matching how QueueMetaData adds
                         // entries.
                         string code = ((BingImageMetaData)isolatedStoreSettings.ElementAt(i).Value).Code; // key
@@ -59,7 +59,7 @@ namespace BingImages
                     {
                         // remove image files that have no correspondings meta data
                         string[] fileNames = isoFile.GetFileNames();
-                        IsolatedStorageFile curIsoFile = IsolatedStorageFile.GetUserStoreForApplication();
+                        using IsolatedStorageFile curIsoFile = IsolatedStorageFile.GetUserStoreForApplication();
 
                         // This runs after the metadata pruning above, so the surviving file of a
                         // broken pair is deleted here. For example, if only X.jpg exists, entry X
@@ -95,7 +95,7 @@ namespace BingImages
                                     // are both removed. Whether the paired file is also deleted in
                                     // this pass depends on listing order; if it was listed
                                     // earlier, it stays until the next construction.
-                                    IsolatedStorageFileStream s = new IsolatedStorageFileStream(filename, System.IO.FileMode.OpenOrCreate, IsolatedStorageFile.GetUserStoreForApplication());
+                                    IsolatedStorageFileStream s = new IsolatedStorageFileStream(filename, System.IO.FileMode.OpenOrCreate, curIsoFile);
                                     using (s)
                                     {
                                         if (s.Length <= 0)

@@ -59,6 +59,20 @@ namespace BingImages.Tests
         }
 
         [Fact]
+        public void AMonthListsOnlyItsUsLinks()
+        {
+            var phone = new Phone();
+            phone.Loaded();
+            DateTime last = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
+            int days = DateTime.DaysInMonth(last.Year, last.Month);
+            var month = new AllImages(phone.Main, (uint)last.Month, (uint)last.Year);
+            month.LoadAllImages();
+            Assert.True(phone.Until(() => month.BingMetaDataList.Count >= days));
+            phone.Loaded();
+            Assert.Equal(Enumerable.Range(0, days).Select(day => Phone.Code(last.AddDays(day))), month.BingMetaDataList.Select(m => m.Code));
+        }
+
+        [Fact]
         public void PreviousStopsAtJune2009()
         {
             var phone = new Phone();

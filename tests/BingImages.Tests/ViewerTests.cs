@@ -76,8 +76,10 @@ namespace BingImages.Tests
         {
             var phone = new Phone();
             View(phone, 1);
-            phone.Do("flick left");
+            // The next day's picture can't be saved until it is in.
+            Assert.Contains("save is disabled", phone.Do("flick left", "button save"));
             string screen = phone.Loaded();
+            Assert.Contains("button save (save.png) enabled", screen);
             Assert.Contains(Picture(2, 800) + " 800x450", screen);
             Assert.Contains("\"" + LastMonth.AddDays(1).ToShortDateString() + "\"", screen);
             phone.Do("flick right");
@@ -125,8 +127,17 @@ namespace BingImages.Tests
             View(phone, 1);
             Assert.Contains("size 1600x960 zoom 2", phone.Do("rotate landscape", "pinch 1.5", "pinch 3", "screen"));
             Assert.Contains("size 800x480 zoom 1", phone.Do("doubletap", "pinch 0.5", "screen"));
-            Assert.Contains("800x450 size 480x288", phone.Do("pinch 1.5", "rotate portrait", "pinch 1.5", "screen"));
-            Assert.Contains("size 800x480", phone.Do("rotate landscape", "screen"));
+            Assert.Contains("800x450 size 480x288 zoom 1" + Environment.NewLine, phone.Do("pinch 1.5", "rotate portrait", "pinch 1.5", "screen"));
+            Assert.Contains("size 800x480 zoom 1" + Environment.NewLine, phone.Do("rotate landscape", "screen"));
+            Assert.Contains("size 1200x720 zoom 1.5", phone.Do("pinch 1.5", "screen"));
+        }
+
+        [Fact]
+        public void CopyingADayWithoutCodeClearsItsDate()
+        {
+            var day = new BingImageMetaData { Code = Phone.Code(LastMonth) };
+            day.CopyFrom(new BingImageMetaData());
+            Assert.Equal(("", 0u), (day.Code, day.Date));
         }
 
         [Fact]
