@@ -9,6 +9,8 @@ namespace BingImages.Tests
 {
     public class MonthTests
     {
+        static readonly DateTime LastMonth = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
+
         static string MonthName(DateTime month)
         {
             return "\"" + CultureInfo.CurrentCulture.DateTimeFormat.GetMonthName(month.Month) + " " + month.Year + "\"";
@@ -41,12 +43,11 @@ namespace BingImages.Tests
         public void PagingShowsLastMonthWholeAndComesBack()
         {
             var phone = new Phone();
-            DateTime last = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
             phone.Loaded();
             phone.Do("button previous");
             string screen = phone.Loaded();
-            Assert.Contains(MonthName(last), screen);
-            AssertDays(screen, last, DateTime.DaysInMonth(last.Year, last.Month));
+            Assert.Contains(MonthName(LastMonth), screen);
+            AssertDays(screen, LastMonth, DateTime.DaysInMonth(LastMonth.Year, LastMonth.Month));
             Assert.Contains("button previous (previous.png) enabled", screen);
             Assert.Contains("button next (next.png) enabled", screen);
             Assert.Equal(11, phone.Main.AllImagesOfMonthGrid.RowDefinitions.Count);
@@ -63,13 +64,12 @@ namespace BingImages.Tests
         {
             var phone = new Phone();
             phone.Loaded();
-            DateTime last = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(-1);
-            int days = DateTime.DaysInMonth(last.Year, last.Month);
-            var month = new AllImages(phone.Main, (uint)last.Month, (uint)last.Year);
+            int days = DateTime.DaysInMonth(LastMonth.Year, LastMonth.Month);
+            var month = new AllImages(phone.Main, (uint)LastMonth.Month, (uint)LastMonth.Year);
             month.LoadAllImages();
             Assert.True(phone.Until(() => month.BingMetaDataList.Count >= days));
             phone.Loaded();
-            Assert.Equal(Enumerable.Range(0, days).Select(day => Phone.Code(last.AddDays(day))), month.BingMetaDataList.Select(m => m.Code));
+            Assert.Equal(Enumerable.Range(0, days).Select(day => Phone.Code(LastMonth.AddDays(day))), month.BingMetaDataList.Select(m => m.Code));
         }
 
         [Fact]
