@@ -28,7 +28,7 @@ namespace BingImages
         /// This object goes through BeginGetResponse so the callback can reach its request and the
         /// page.
         /// </summary>
-        public class CountryNameState
+        public class RequestState
         {
             public MainPage mainPage;
             public HttpWebRequest AsyncRequest { get; set; }
@@ -147,7 +147,7 @@ namespace BingImages
                 const int columnNum = 3;
                 // Three thumbnails fit in each row, and the row count rounds up. Day 1 or day 3
                 // gives 1 row, day 4 gives 2 rows, and day 31 gives 11 rows.
-                int rowNum = (DateTime.Today.Day - 1) / 3 + 1;
+                int rowNum = (DateTime.Today.Day - 1) / columnNum + 1;
 
                 for (int i = 0; i < columnNum; i++)
                 {
@@ -192,9 +192,7 @@ namespace BingImages
         private string CreateThumbnailUri(BingImageMetaData imageMetaData)
         {
             // Create the thumbnail Uri.
-            string uri = "http://www.istartedsomething.com/bingimages/" + imageMetaData.RelativePath;
-
-            return uri;
+            return "http://www.istartedsomething.com/bingimages/" + imageMetaData.RelativePath;
         }
 
         public void GoToPreviousMonth()
@@ -269,9 +267,7 @@ namespace BingImages
                 CultureInfo ci = Thread.CurrentThread.CurrentCulture;
 
                 // If the month is out of range, the catch below returns an empty label.
-                string Temp = ci.DateTimeFormat.GetMonthName((int)_month);
-
-                return Temp + " " + _year.ToString();
+                return ci.DateTimeFormat.GetMonthName((int)_month) + " " + _year.ToString();
             }
             catch
             {
@@ -289,12 +285,12 @@ namespace BingImages
             HttpWebRequest AsyncRequest = (HttpWebRequest)WebRequest.Create(fullUri.Uri);
             AsyncRequest.AllowReadStreamBuffering = true;
 
-            CountryNameState countryNameState = new CountryNameState();
-            countryNameState.AsyncRequest = AsyncRequest;
-            countryNameState.mainPage = _mainPage;
+            RequestState requestState = new RequestState();
+            requestState.AsyncRequest = AsyncRequest;
+            requestState.mainPage = _mainPage;
 
             // On completion, HandleWebResponse runs on a background thread, not the UI thread.
-            AsyncRequest.BeginGetResponse(new AsyncCallback(HandleWebResponse), countryNameState);
+            AsyncRequest.BeginGetResponse(new AsyncCallback(HandleWebResponse), requestState);
         }
 
         bool VerifyMetaData(BingImageMetaData metaData)
@@ -308,24 +304,22 @@ namespace BingImages
             {
             string result = string.Empty;
 
-            CountryNameState appState = (CountryNameState)asyncResult.AsyncState;
-            HttpWebRequest request = appState.AsyncRequest;
+            RequestState requestState = (RequestState)asyncResult.AsyncState;
+            HttpWebRequest request = requestState.AsyncRequest;
 
             // End the Asynchronous response
-            appState.AsyncResponse = (HttpWebResponse)request.EndGetResponse(asyncResult);
+            requestState.AsyncResponse = (HttpWebResponse)request.EndGetResponse(asyncResult);
 
-            using Stream postStream = appState.AsyncResponse.GetResponseStream();
+            using Stream responseStream = requestState.AsyncResponse.GetResponseStream();
             // The whole body is read in one call, sized by the stream's Length.
-            byte[] buffer = new byte[(int)postStream.Length];
-            postStream.Read(buffer, 0, (int)postStream.Length);
+            byte[] buffer = new byte[(int)responseStream.Length];
+            responseStream.Read(buffer, 0, (int)responseStream.Length);
             result = Encoding.UTF8.GetString(buffer, 0, buffer.Length);
 
             // Search for the main table that contains thumbnails
             int mainTableStart = result.IndexOf("<table");
             // Only links between the first "<table" and the next "/table>" are considered.
             int mainTableEnd = result.IndexOf("/table>", mainTableStart + 1);
-
-            string resultTemp = string.Empty;
 
             _imageDataList.Clear();
             
@@ -356,11 +350,9 @@ namespace BingImages
                 // check US culture image only
                 if (culture.Contains("us"))
                 {
-                    resultTemp = text;
-
                     // Each link is wrapped in a table and its ampersands are escaped, so
                     // XDocument.Parse accepts it as XML.
-                    string message = "<table>" + resultTemp.Replace("&", "&amp;") + "</table>";
+                    string message = "<table>" + text.Replace("&", "&amp;") + "</table>";
 
                         LoadImageFromXml(message);
                 }
@@ -386,11 +378,11 @@ namespace BingImages
 
                 XElement table;
 
-                var query = from tables in xmlDoc.Descendants()
-                            select tables;
+                var elements = from element in xmlDoc.Descendants()
+                               select element;
 
                 table = null;
-                foreach (XElement t in query)
+                foreach (XElement t in elements)
                 {
                     if (t.Name == "table")
                     {
@@ -400,12 +392,12 @@ namespace BingImages
                 }
 
                 // table is the wrapper element added in HandleWebResponse; only its links are read.
-                var query2 = from link in table.Descendants("a")
-                             select link;
+                var links = from link in table.Descendants("a")
+                            select link;
 
                 // Internal Xml from href
                 // Read each row from href Xml.
-                foreach (XElement rowElement in query2)
+                foreach (XElement rowElement in links)
                 {
                     BingImageMetaData imageData = new BingImageMetaData();
 
@@ -413,10 +405,10 @@ namespace BingImages
                     // gives RelativePath and Info2.
                     if (rowElement.Name == "a")
                     {
-                        var query3 = from atts in rowElement.Attributes()
-                                     select atts;
+                        var linkAttributes = from atts in rowElement.Attributes()
+                                             select atts;
 
-                        foreach (XAttribute atts in query3)
+                        foreach (XAttribute atts in linkAttributes)
                         {
                             if (atts.Name == "href")
                             {
@@ -430,17 +422,17 @@ namespace BingImages
                             }
                         }
 
-                        var query4 = from image in rowElement.Descendants()
-                                     select image;
+                        var linkContent = from image in rowElement.Descendants()
+                                          select image;
 
-                        foreach (XElement image in query4)
+                        foreach (XElement image in linkContent)
                         {
                             if (image.Name == "img")
                             {
-                                var query5 = from atts in image.Attributes()
-                                             select atts;
+                                var imageAttributes = from atts in image.Attributes()
+                                                      select atts;
 
-                                foreach (XAttribute atts in query5)
+                                foreach (XAttribute atts in imageAttributes)
                                 {
                                     if (atts.Name == "src")
                                     {
