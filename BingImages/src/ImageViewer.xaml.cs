@@ -92,42 +92,40 @@ namespace BingImages
             }
 
             //# 2010 10 30 - us
-            string tmp = _metadata.Code;
-
             // Day codes are laid out as "#YYYYMMDD-us", so characters 1..8 are the date digits.
             // This throws if a code is shorter than that, and int.Parse throws on non-digit text.
-            string s0 = tmp.Substring(1, 8);
+            string dateDigits = _metadata.Code.Substring(1, 8);
 
-            DateTime Date0 = new DateTime(int.Parse(s0.Substring(0, 4)),
-                                          int.Parse(s0.Substring(4, 2)),
-                                          int.Parse(s0.Substring(6, 2)));
+            DateTime currentDay = new DateTime(int.Parse(dateDigits.Substring(0, 4)),
+                                               int.Parse(dateDigits.Substring(4, 2)),
+                                               int.Parse(dateDigits.Substring(6, 2)));
 
             // AddDays rolls over month and year ends, e.g. 20101031 becomes 20101101, which then
             // has to be found in the loaded month's list.
-            DateTime Date1 = Date0.AddDays(1);
+            DateTime nextDay = currentDay.AddDays(1);
 
             //# 2010 10 30 - us
-            string s4 = Date1.Year.ToString();
+            string year = nextDay.Year.ToString();
 
-            string s3;
-            s3 = Date1.Day.ToString();
-            while (s3.Length < 2)
+            string day;
+            day = nextDay.Day.ToString();
+            while (day.Length < 2)
             {
-                s3 = "0" + s3;
+                day = "0" + day;
             }
-            string s2;
-            s2 = Date1.Month.ToString();
-            while (s2.Length < 2)
+            string month;
+            month = nextDay.Month.ToString();
+            while (month.Length < 2)
             {
-                s2 = "0" + s2;
+                month = "0" + month;
             }
 
             // The rebuilt code must match the stored code exactly, so the zero padding matters:
             // day 5 of month 3 gives "#20100305-us", not "#201035-us".
-            string s1 = "#" + s4 + s2 + s3 + "-us";
+            string code = "#" + year + month + day + "-us";
             // When the day is not in the loaded list, this shows a message and returns the current
             // metadata. The flick handler reads that as "no neighbour" because IsEqual then holds.
-            return GetMetaDataFromCode(s1);
+            return GetMetaDataFromCode(code);
         }
         
         private BingImageMetaData GetPreviousDayMetaData()
@@ -139,36 +137,34 @@ namespace BingImages
             }
 
             //# 2010 10 30 - us
-            string tmp = _metadata.Code;
+            string dateDigits = _metadata.Code.Substring(1, 8);
 
-            string s0 = tmp.Substring(1, 8);
-
-            DateTime Date0 = new DateTime(   int.Parse(s0.Substring(0, 4)),
-                                            int.Parse(s0.Substring(4, 2)),
-                                            int.Parse(s0.Substring(6, 2)));            
+            DateTime currentDay = new DateTime(   int.Parse(dateDigits.Substring(0, 4)),
+                                                 int.Parse(dateDigits.Substring(4, 2)),
+                                                 int.Parse(dateDigits.Substring(6, 2)));            
 
             // Going back from the 1st lands in the previous month, e.g. 20101101 becomes 20101031,
             // which is usually absent from the current month's list.
-            DateTime Date1 = Date0.AddDays(-1);
+            DateTime previousDay = currentDay.AddDays(-1);
 
             //# 2010 10 30 - us
-            string s4 = Date1.Year.ToString();
+            string year = previousDay.Year.ToString();
 
-            string s3;
-            s3 = Date1.Day.ToString();
-            while (s3.Length < 2)
+            string day;
+            day = previousDay.Day.ToString();
+            while (day.Length < 2)
             {
-                s3 = "0" + s3;
+                day = "0" + day;
             }
-            string s2;
-            s2 = Date1.Month.ToString();
-            while (s2.Length < 2)
+            string month;
+            month = previousDay.Month.ToString();
+            while (month.Length < 2)
             {
-                s2 = "0" + s2;
+                month = "0" + month;
             }
 
-            string s1 = "#" + s4 + s2 + s3 + "-us";
-            return GetMetaDataFromCode(s1);
+            string code = "#" + year + month + day + "-us";
+            return GetMetaDataFromCode(code);
         }
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
@@ -216,12 +212,10 @@ namespace BingImages
                 // In recent view the full picture is read back from the copy that SaveImageToStore
                 // wrote under the same "<code>.jpg" name. The Open mode throws if that file is
                 // gone.
-                string thumbname = _metadata.Code + ".jpg";
-                IsolatedStorageFile myStore = IsolatedStorageFile.GetUserStoreForApplication();
-                bool exists = myStore.FileExists(thumbname);
+                string imageName = _metadata.Code + ".jpg";
 
                 Image.Source = null;
-                using (var stream = new IsolatedStorageFileStream(thumbname,
+                using (var stream = new IsolatedStorageFileStream(imageName,
                                                 System.IO.FileMode.Open, IsolatedStorageFile.GetUserStoreForApplication()))
                 {
                     BitmapImage bi = new BitmapImage();
@@ -257,9 +251,9 @@ namespace BingImages
                     // The part after the last '&' is cut off and replaced with "&w=800" to ask for
                     // the larger picture. LastIndexOf returns -1 when there is no '&', Remove(-1)
                     // then throws, and the catch below only hides the progress bar.
-                    int rfs = _metadata.RelativePath.LastIndexOf("&");
-                    string s2 = _metadata.RelativePath.Remove(rfs);
-                    UriBuilder builder2 = new UriBuilder("http://www.istartedsomething.com/bingimages/" + s2 + "&w=800");
+                    int lastAmpersand = _metadata.RelativePath.LastIndexOf("&");
+                    string pathWithoutWidth = _metadata.RelativePath.Remove(lastAmpersand);
+                    UriBuilder builder2 = new UriBuilder("http://www.istartedsomething.com/bingimages/" + pathWithoutWidth + "&w=800");
                     uri = builder2.Uri;
                     _fullImage = new BitmapImage(uri);
                     
@@ -340,12 +334,12 @@ namespace BingImages
                 return false;
             try
             {
-                string s = _metadata.Code + ".jpg";
-                string ss = BingImageMetaData.GetThumbnailName(_metadata);
+                string imageName = _metadata.Code + ".jpg";
+                string thumbnailName = BingImageMetaData.GetThumbnailName(_metadata);
                 IsolatedStorageFile userStore = IsolatedStorageFile.GetUserStoreForApplication();
-                if (!userStore.FileExists(ss))
+                if (!userStore.FileExists(thumbnailName))
                 {
-                    using (var stream = userStore.CreateFile(ss))
+                    using (var stream = userStore.CreateFile(thumbnailName))
                     {
                         // This writes a 173 by 173 thumbnail at quality 100, separate from the
                         // full-size copy below.
@@ -359,9 +353,9 @@ namespace BingImages
                     fRet = false; // file already saved!
                 }
 
-                if (!userStore.FileExists(s))
+                if (!userStore.FileExists(imageName))
                 {
-                    using (var stream = userStore.CreateFile(s))
+                    using (var stream = userStore.CreateFile(imageName))
                     {                        
                         new WriteableBitmap(_fullImage).SaveJpeg(stream, _fullImage.PixelWidth, _fullImage.PixelHeight, 0, 85);
                     }
@@ -406,8 +400,8 @@ namespace BingImages
                     return;
                 if (_IsRecentView)
                 {
-                    string thumbname = _metadata.Code + ".jpg";
-                    using IsolatedStorageFileStream storeStream = new IsolatedStorageFileStream(thumbname,
+                    string imageName = _metadata.Code + ".jpg";
+                    using IsolatedStorageFileStream storeStream = new IsolatedStorageFileStream(imageName,
                                                     System.IO.FileMode.Open, IsolatedStorageFile.GetUserStoreForApplication());
                     storeStream.Seek(0, SeekOrigin.Begin);
                     _library.SavePicture(_metadata.Code + ".jpg", storeStream);
@@ -440,10 +434,10 @@ namespace BingImages
         
         bool FImageAlreadyPresentInLibrary()
         {
-            string s = _metadata.Code + ".jpg";
+            string imageName = _metadata.Code + ".jpg";
             foreach (Picture p in _library.Pictures)
             {
-                if (p.Name == s)
+                if (p.Name == imageName)
                     return true;
             }
             return false;
