@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
-using System.Windows.Threading;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Scheduler;
 using Microsoft.Phone.Shell;
@@ -187,8 +186,8 @@ namespace BingImages
                 // Date is 1-based; three thumbnails per row, so day 1 lands at row 0 column 0, day
                 // 4 at row 1 column 0, and day 31 at row 10 column 0, which is why the grid
                 // declares eleven rows.
-                uint rowIndex = (uint)((metadata.Date - 1) / 3);
-                uint columnIndex = (uint)((metadata.Date - 1) % 3);
+                uint rowIndex = (metadata.Date - 1) / 3;
+                uint columnIndex = (metadata.Date - 1) % 3;
 
                 // add date.
                 this.AllImagesOfMonthGrid.Children.Add(datetext);
@@ -228,7 +227,7 @@ namespace BingImages
             int nNeedCols = 2;
             // Two columns, so rows are the count rounded up: 1 or 2 images give 1 row, 3 gives 2,
             // 5 gives 3. With a count of zero this still yields one row.
-            int nNeedRows = ((int)_allImages.RecentImagesStorage.Count() - 1) / 2 + 1;
+            int nNeedRows = (_allImages.RecentImagesStorage.Count() - 1) / nNeedCols + 1;
             for (int i = 0; i < nNeedCols; i++)
             {
                 ColumnDefinition col = new ColumnDefinition();
@@ -246,10 +245,10 @@ namespace BingImages
             }
             // The loop is also capped by MaxCount, so no more items are placed than storage
             // reports it can hold, even if Count is larger.
-            for (int i = 0; i < (int)_allImages.RecentImagesStorage.Count() && i < _allImages.RecentImagesStorage.MaxCount(); i++)
+            for (int i = 0; i < _allImages.RecentImagesStorage.Count() && i < _allImages.RecentImagesStorage.MaxCount(); i++)
             {
                 // The newest one was in the location of first one.
-                int n = (int)_allImages.RecentImagesStorage.Count() - 1 - i;
+                int n = _allImages.RecentImagesStorage.Count() - 1 - i;
 
                 BingImageMetaData metaData = _allImages.RecentImagesStorage.GetMetaData(i);
 
@@ -257,8 +256,8 @@ namespace BingImages
                 image1.Margin = new Thickness(5);
                 image1.Tap += GestureListener_Tap;
 
-                int rowIndex = n / 2;
-                int columnIndex = n % 2;
+                int rowIndex = n / nNeedCols;
+                int columnIndex = n % nNeedCols;
                 Grid.SetRow(image1, rowIndex);
                 Grid.SetColumn(image1, columnIndex);
 
@@ -273,8 +272,6 @@ namespace BingImages
                 try
                 {
                     fileName = BingImageMetaData.GetThumbnailName(metaData);
-                    IsolatedStorageFile isoStoreFile = IsolatedStorageFile.GetUserStoreForApplication();
-                    bool exist = isoStoreFile.FileExists(fileName);
 
                     using (IsolatedStorageFileStream stream =
                            new IsolatedStorageFileStream(fileName, FileMode.Open, IsolatedStorageFile.GetUserStoreForApplication()))
@@ -398,8 +395,7 @@ namespace BingImages
         {
             try
             {
-                Dispatcher d = System.Windows.Deployment.Current.Dispatcher;
-                d.BeginInvoke(() =>
+                Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
                     if (fShow)
                     {
