@@ -47,7 +47,6 @@ namespace ScheduledTaskAgent1
         private string GetRandomFileNameFromStore()
         {
             string fileName = string.Empty;
-            string strRet = string.Empty;
             try
             {
                 using (var userStore = IsolatedStorageFile.GetUserStoreForApplication())
@@ -63,9 +62,6 @@ namespace ScheduledTaskAgent1
                             Random r = new Random((int) DateTime.Now.Ticks);
                             fileName = thumbnailNames[r.Next(0, thumbnailNames.Length)];
                         }
-
-                        // Stays empty when the store has files but none contain "thumbnail".
-                        strRet = fileName;
                     }
                 }
             }
@@ -74,7 +70,7 @@ namespace ScheduledTaskAgent1
                 // no files in the isostore
             }
 
-            return strRet;
+            return fileName;
         }
 
         /// <summary>
